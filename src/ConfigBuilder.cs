@@ -15,46 +15,52 @@ namespace App.Hardware
         };
 
         /// <summary>
-        /// This encrypts the whole stream, whatever its position. The result is the random IV
-        /// followed by the AES-CBC ciphertext. With close set, the stream is closed once read.
+        /// This encrypts the whole stream. The result is the random IV followed by the AES-CBC
+        /// ciphertext.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal byte[] EncryptStream(MemoryStream stream, bool close)
         {
-            byte[] data = stream.ToArray();
-            if (close)
-            {
-                stream.Close();
-            }
+            byte[] data = ReadAll(stream, close);
             using (Aes aes = Aes.Create())
             {
                 aes.Key = Key;
-                byte[] encrypted = aes.EncryptCbc(data, aes.IV);
-                byte[] result = new byte[aes.IV.Length + encrypted.Length];
-                aes.IV.CopyTo(result, 0);
-                encrypted.CopyTo(result, aes.IV.Length);
+                byte[] iv = aes.IV;
+                byte[] encrypted = aes.EncryptCbc(data, iv);
+                byte[] result = new byte[iv.Length + encrypted.Length];
+                iv.CopyTo(result, 0);
+                encrypted.CopyTo(result, iv.Length);
                 return result;
             }
         }
 
         /// <summary>
-        /// The counterpart of EncryptStream. Data that was not encrypted with the key throws
-        /// CryptographicException or ArgumentOutOfRangeException.
+        /// The counterpart of EncryptStream. Data that was not encrypted with the key mostly throws
+        /// CryptographicException, and data shorter than the IV ArgumentOutOfRangeException.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal byte[] DecryptStream(MemoryStream stream, bool close)
         {
-            byte[] data = stream.ToArray();
-            if (close)
-            {
-                stream.Close();
-            }
+            byte[] data = ReadAll(stream, close);
             using (Aes aes = Aes.Create())
             {
                 aes.Key = Key;
                 int ivLength = aes.BlockSize / 8;
                 return aes.DecryptCbc(data.AsSpan(ivLength), data.AsSpan(0, ivLength));
             }
+        }
+
+        /// <summary>
+        /// This reads the whole stream, whatever its position, and with close set closes it.
+        /// </summary>
+        private static byte[] ReadAll(MemoryStream stream, bool close)
+        {
+            byte[] data = stream.ToArray();
+            if (close)
+            {
+                stream.Close();
+            }
+            return data;
         }
 
         internal sealed partial class ForwardingHelpers
