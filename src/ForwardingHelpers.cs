@@ -327,7 +327,7 @@ namespace App.Hardware
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static void SetKeyValues(object settings, object first, object second, object third)
             {
-                ((CipherSettings)settings).wg((string)first, (string)second, (string)third);
+                ((CipherSettings)settings).SetValue((string)first, (string)second, (string)third);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -408,13 +408,13 @@ namespace App.Hardware
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static object GetStreamKey(object buffer)
             {
-                return ((ByteBuffer)buffer).pz();
+                return ((ByteBuffer)buffer).GetFields();
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static void AddKeyToFile(object fields, object settings)
             {
-                ((FieldList)fields).xg((CipherSettings)settings);
+                ((FieldList)fields).Add((CipherSettings)settings);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -439,7 +439,7 @@ namespace App.Hardware
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static void WriteToWriter(object buffer, object writer)
             {
-                ((ByteBuffer)buffer).qa((TextWriter)writer);
+                ((ByteBuffer)buffer).Save((TextWriter)writer);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -557,19 +557,19 @@ namespace App.Hardware
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static void WriteString(object buffer, object value)
             {
-                ((ByteBuffer)buffer).qb((string)value);
+                ((ByteBuffer)buffer).Save((string)value);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static object ReadKey(object fields, object name)
             {
-                return ((FieldList)fields).xf((string)name);
+                return ((FieldList)fields).GetEntry((string)name);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static object GetValueFromStore(object settings, object name)
             {
-                return ((CipherSettings)settings).wc((string)name);
+                return ((CipherSettings)settings).GetValue((string)name);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -20,17 +20,17 @@ namespace App.Hardware
             document.Load(path);
         }
 
-        internal FieldList pz()
+        internal FieldList GetFields()
         {
             return new FieldList(document.DocumentElement);
         }
 
-        internal void qa(TextWriter writer)
+        internal void Save(TextWriter writer)
         {
             document.Save(writer);
         }
 
-        internal void qb(string path)
+        internal void Save(string path)
         {
             document.Save(path);
         }
@@ -48,13 +48,13 @@ namespace App.Hardware
             this.element = element;
         }
 
-        internal CipherSettings xf(string name)
+        internal CipherSettings GetEntry(string name)
         {
             XmlElement entry = element[name];
             return entry == null ? null : new CipherSettings(entry);
         }
 
-        internal void xg(CipherSettings settings)
+        internal void Add(CipherSettings settings)
         {
             // An entry of another document is copied into this one.
             element.AppendChild(element.OwnerDocument.ImportNode(settings.Element, true));
@@ -73,12 +73,12 @@ namespace App.Hardware
             Element = element;
         }
 
-        internal string wc(string name)
+        internal string GetValue(string name)
         {
             return Element.GetAttribute(name);
         }
 
-        internal void wg(string name, string namespaceUri, string value)
+        internal void SetValue(string name, string namespaceUri, string value)
         {
             Element.SetAttribute(name, namespaceUri, value);
         }
