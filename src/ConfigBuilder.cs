@@ -83,7 +83,7 @@ namespace App.Hardware
             /// gives an empty string.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            private void aga(ByteBuffer buffer)
+            private void ReadPaths(ByteBuffer buffer)
             {
                 object settings = ReadKey(GetStreamKey(buffer), nameof(ForwardingHelpers));
                 Address = (string)GetValueFromStore(settings, nameof(Address));
@@ -95,13 +95,13 @@ namespace App.Hardware
             }
 
             /// <summary>
-            /// This applies a payload: the path fields as aga reads them, and the key pair that
-            /// the entry holds.
+            /// This applies a payload: the path fields as ReadPaths reads them, and the key pair
+            /// that the entry holds.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            private void agb(ByteBuffer buffer)
+            private void ApplyPayload(ByteBuffer buffer)
             {
-                aga(buffer);
+                ReadPaths(buffer);
                 SetTag(KeyContainer, GetValueFromStore(ReadKey(GetStreamKey(buffer), nameof(ForwardingHelpers)), nameof(KeyContainer)));
             }
 

@@ -41,9 +41,9 @@ namespace App.Hardware
                 // order.
                 ByteBuffer buffer = new ByteBuffer(output);
                 CloseStream(output);
-                // aga fills the path fields from the decrypted buffer. It must run before the
+                // ReadPaths fills the path fields from the decrypted buffer. It must run before the
                 // relative-path resolution below, because that step reads those fields.
-                aga(buffer);
+                ReadPaths(buffer);
                 // Each stored path is resolved against the location of the settings file that was
                 // just read. Empty values are left as they are. GetLength casts to string, so a
                 // null field throws here instead of being skipped.
@@ -89,12 +89,12 @@ namespace App.Hardware
                 SetStreamPosition(output, 0L);
                 ByteBuffer buffer = new ByteBuffer(output);
                 CloseStream(output);
-                aga(buffer);
+                ReadPaths(buffer);
             }
 
             /// <summary>
             /// With signed set, data is an envelope holding a Base64 payload and a signature.
-            /// Without it, data is decrypted and handed straight to agb.
+            /// Without it, data is decrypted and handed straight to ApplyPayload.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void ProcessBytes(byte[] data, bool signed, ForwardingHelpers source)
@@ -149,7 +149,7 @@ namespace App.Hardware
                     SetStreamPosition(output, 0L);
                     ByteBuffer buffer = new ByteBuffer(output);
                     CloseStream(output);
-                    agb(buffer);
+                    ApplyPayload(buffer);
                 }
                 // AutoSave takes the value of signed even when verification fails. So a rejected
                 // signed input still leaves AutoSave set to true.
@@ -242,7 +242,7 @@ namespace App.Hardware
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void SetPaths(string path)
             {
-                aga(new ByteBuffer(path));
+                ReadPaths(new ByteBuffer(path));
                 if (GetLength(Address) > 0)
                 {
                     Address = ResolveRelative(path, (string)Address);
@@ -398,7 +398,7 @@ namespace App.Hardware
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static bool MoveNext2(object enumerator)
+            internal static bool MoveNext(object enumerator)
             {
                 // This throws InvalidOperationException if the table changes after the enumerator
                 // was created.
