@@ -30,8 +30,8 @@ Helpers.WriteToWriter(decrypted.ReadFileBlock(path + ".enc"), Console.Out);
 Console.WriteLine();
 
 Helpers trusted = new Helpers();
-Helpers.SetTag(trusted.KeyContainer, Convert.ToBase64String(RSA.Create(2048).ExportRSAPrivateKey()));
-byte[] signature = (byte[])Helpers.CombineKeys(trusted.KeyContainer, encrypted);
+Helpers.ParseKey(trusted.KeyContainer, Convert.ToBase64String(RSA.Create(2048).ExportRSAPrivateKey()));
+byte[] signature = (byte[])Helpers.SignData(trusted.KeyContainer, encrypted);
 LoadSigned("signed");
 signature[0] ^= 1;
 LoadSigned("signed, one signature byte changed");

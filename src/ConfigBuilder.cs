@@ -73,7 +73,7 @@ namespace App.Hardware
             public string act;
             public string Context;
 
-            // A caller can load a trusted key pair into this with SetTag.
+            // A caller can load a trusted key pair into this with ParseKey.
             public KeyPair KeyContainer = new KeyPair();
 
             public bool AutoSave;
@@ -102,7 +102,7 @@ namespace App.Hardware
             private void ApplyPayload(ByteBuffer buffer)
             {
                 ReadPaths(buffer);
-                SetTag(KeyContainer, GetValueFromStore(ReadKey(GetStreamKey(buffer), nameof(ForwardingHelpers)), nameof(KeyContainer)));
+                ParseKey(KeyContainer, GetValueFromStore(ReadKey(GetStreamKey(buffer), nameof(ForwardingHelpers)), nameof(KeyContainer)));
             }
 
             /// <summary>
@@ -120,16 +120,16 @@ namespace App.Hardware
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static bool ValidateTarget(object rsa, byte[] payload, byte[] signature)
+            internal static bool VerifySignature(object rsa, byte[] payload, byte[] signature)
             {
                 return ((RSA)rsa).VerifyData(payload, signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object ProcessMemoryStream(object builder, object stream, bool flag)
+            internal static object DecryptWith(object builder, object stream, bool close)
             {
                 // This is the decrypt counterpart of EncryptWith.
-                return ((ConfigBuilder)builder).DecryptStream((MemoryStream)stream, flag);
+                return ((ConfigBuilder)builder).DecryptStream((MemoryStream)stream, close);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -29,7 +29,7 @@ namespace App.Hardware
                 // The whole file content is passed as one in-memory stream, and the decrypted
                 // bytes come back as an array. The true flag is passed on every decrypt path in
                 // this class.
-                byte[] decrypted = (byte[])ProcessMemoryStream(builder, input, true);
+                byte[] decrypted = (byte[])DecryptWith(builder, input, true);
                 MemoryStream output = new MemoryStream(decrypted.Length);
                 // The stream is rewound after writing so the buffer reads from the first decrypted
                 // byte. For example, after writing 100 bytes the position is 100 until it is reset
@@ -82,7 +82,7 @@ namespace App.Hardware
                 MemoryStream input = new MemoryStream();
                 WriteBytes(input, encrypted, 0, encrypted.Length);
                 ConfigBuilder builder = new ConfigBuilder();
-                byte[] decrypted = (byte[])ProcessMemoryStream(builder, input, true);
+                byte[] decrypted = (byte[])DecryptWith(builder, input, true);
                 MemoryStream output = new MemoryStream(decrypted.Length);
                 SetStreamPosition(output, 0L);
                 WriteBytes(output, decrypted, 0, decrypted.Length);
@@ -104,7 +104,7 @@ namespace App.Hardware
                     MemoryStream input = new MemoryStream();
                     WriteBytes(input, data, 0, data.Length);
                     ConfigBuilder builder = new ConfigBuilder();
-                    byte[] decrypted = (byte[])ProcessMemoryStream(builder, input, true);
+                    byte[] decrypted = (byte[])DecryptWith(builder, input, true);
                     MemoryStream output = new MemoryStream(decrypted.Length);
                     SetStreamPosition(output, 0L);
                     WriteBytes(output, decrypted, 0, decrypted.Length);
@@ -119,7 +119,7 @@ namespace App.Hardware
                     // The signature is checked against the RSA key held by source, not by this
                     // instance. That way a caller can verify with a separately loaded trusted key
                     // pair.
-                    if (ValidateTarget(GetKeyValue(source.KeyContainer), payload, signature))
+                    if (VerifySignature(GetKeyValue(source.KeyContainer), payload, signature))
                     {
                         // The payload is checked only once. It is processed as unsigned data and
                         // goes through a second decryption pass. The inner call sets AutoSave to
@@ -142,7 +142,7 @@ namespace App.Hardware
                     MemoryStream input = new MemoryStream();
                     WriteBytes(input, data, 0, data.Length);
                     ConfigBuilder builder = new ConfigBuilder();
-                    byte[] decrypted = (byte[])ProcessMemoryStream(builder, input, true);
+                    byte[] decrypted = (byte[])DecryptWith(builder, input, true);
                     MemoryStream output = new MemoryStream(decrypted.Length);
                     SetStreamPosition(output, 0L);
                     WriteBytes(output, decrypted, 0, decrypted.Length);
@@ -166,7 +166,7 @@ namespace App.Hardware
                 MemoryStream input = new MemoryStream();
                 WriteBytes(input, data, 0, data.Length);
                 ConfigBuilder builder = new ConfigBuilder();
-                byte[] decrypted = (byte[])ProcessMemoryStream(builder, input, true);
+                byte[] decrypted = (byte[])DecryptWith(builder, input, true);
                 MemoryStream output = new MemoryStream(decrypted.Length);
                 SetStreamPosition(output, 0L);
                 WriteBytes(output, decrypted, 0, decrypted.Length);
@@ -353,7 +353,7 @@ namespace App.Hardware
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object GetKeyName(object keyPair)
+            internal static object GetKeyText(object keyPair)
             {
                 return ((KeyPair)keyPair).ToEncodedString();
             }
@@ -461,17 +461,17 @@ namespace App.Hardware
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object EncryptWith(object builder, object stream, bool flag)
+            internal static object EncryptWith(object builder, object stream, bool close)
             {
                 // This is the counterpart of the decrypt calls above. It wraps
                 // ConfigBuilder.EncryptStream so the arguments can be passed as object.
-                return ((ConfigBuilder)builder).EncryptStream((MemoryStream)stream, flag);
+                return ((ConfigBuilder)builder).EncryptStream((MemoryStream)stream, close);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object CombineKeys(object first, object second)
+            internal static object SignData(object keyPair, object data)
             {
-                return KeyPair.SignData(first, second);
+                return KeyPair.SignData(keyPair, data);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -589,7 +589,7 @@ namespace App.Hardware
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static void SetTag(object keyPair, object value)
+            internal static void ParseKey(object keyPair, object value)
             {
                 ((KeyPair)keyPair).ParseProtectedKey((string)value);
             }

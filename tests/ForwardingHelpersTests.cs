@@ -18,7 +18,7 @@ namespace Security.Tests
         public ForwardingHelpersTests()
         {
             Helpers.InitializeRuntime();
-            Helpers.SetTag(trusted.KeyContainer, KeyText);
+            Helpers.ParseKey(trusted.KeyContainer, KeyText);
         }
 
         public void Dispose()
@@ -39,7 +39,7 @@ namespace Security.Tests
         private byte[] Envelope(bool tamper)
         {
             byte[] payload = Encrypt(Settings(KeyText));
-            byte[] signature = (byte[])Helpers.CombineKeys(trusted.KeyContainer, payload);
+            byte[] signature = (byte[])Helpers.SignData(trusted.KeyContainer, payload);
             if (tamper)
             {
                 signature[0] ^= 1;
@@ -95,13 +95,13 @@ namespace Security.Tests
             Helpers signed = new Helpers();
             signed.ProcessBytes(Envelope(false), true, trusted);
             Assert.Equal("a/b.txt", signed.Address);
-            Assert.Equal(KeyText, Helpers.GetKeyName(signed.KeyContainer));
+            Assert.Equal(KeyText, Helpers.GetKeyText(signed.KeyContainer));
             Assert.True(signed.AutoSave);
 
             Helpers unsigned = new Helpers();
             unsigned.ProcessBytes(Encrypt(Settings(KeyText)), false, trusted);
             Assert.Equal("d", unsigned.Context);
-            Assert.Equal(KeyText, Helpers.GetKeyName(unsigned.KeyContainer));
+            Assert.Equal(KeyText, Helpers.GetKeyText(unsigned.KeyContainer));
             Assert.False(unsigned.AutoSave);
         }
 
@@ -109,7 +109,7 @@ namespace Security.Tests
         public void ProcessBytes_TamperedSignatureClearsTheKeyAndAppliesNothing()
         {
             Helpers helpers = new Helpers();
-            Helpers.SetTag(helpers.KeyContainer, KeyText);
+            Helpers.ParseKey(helpers.KeyContainer, KeyText);
             helpers.ProcessBytes(Envelope(true), true, trusted);
             Assert.Null(Helpers.GetKeyValue(helpers.KeyContainer));
             Assert.Null(helpers.Address);
@@ -122,19 +122,19 @@ namespace Security.Tests
             Helpers helpers = new Helpers();
             helpers.EncryptFile(Write("settings.signed", Envelope(false)), true, trusted);
             Assert.Equal("/abs/c", helpers.BackupPath);
-            Assert.Equal(KeyText, Helpers.GetKeyName(helpers.KeyContainer));
+            Assert.Equal(KeyText, Helpers.GetKeyText(helpers.KeyContainer));
         }
 
         [Fact]
         public void EncryptFileAndEncryptBytesSafe_FailuresLeaveAnEmptyKeyPairWithoutThrowing()
         {
             Helpers missing = new Helpers();
-            Helpers.SetTag(missing.KeyContainer, KeyText);
+            Helpers.ParseKey(missing.KeyContainer, KeyText);
             missing.EncryptFile(Path.Combine(dir, "missing"), true, trusted);
             Assert.Null(Helpers.GetKeyValue(missing.KeyContainer));
 
             Helpers garbage = new Helpers();
-            Helpers.SetTag(garbage.KeyContainer, KeyText);
+            Helpers.ParseKey(garbage.KeyContainer, KeyText);
             garbage.EncryptBytesSafe(Encoding.UTF8.GetBytes("not encrypted settings"), false, trusted);
             Assert.Null(Helpers.GetKeyValue(garbage.KeyContainer));
         }
@@ -153,12 +153,12 @@ namespace Security.Tests
         {
             Assert.Equal("#123456", Helpers.ColorToHex(Helpers.MakeColor(0x12, 0x34, 0x56)));
             Assert.Equal(Helpers.MakeColor(0x12, 0x34, 0x56), Helpers.ColorFromHex("#123456"));
-            Assert.Equal(KeyText, Helpers.GetKeyName(trusted.KeyContainer));
+            Assert.Equal(KeyText, Helpers.GetKeyText(trusted.KeyContainer));
 
             byte[] data = Encoding.UTF8.GetBytes("signed data");
-            byte[] signature = (byte[])Helpers.CombineKeys(trusted.KeyContainer, data);
-            Assert.True(Helpers.ValidateTarget(Helpers.GetKeyValue(trusted.KeyContainer), data, signature));
-            Assert.False(Helpers.ValidateTarget(Helpers.GetKeyValue(trusted.KeyContainer), Encoding.UTF8.GetBytes("other data"), signature));
+            byte[] signature = (byte[])Helpers.SignData(trusted.KeyContainer, data);
+            Assert.True(Helpers.VerifySignature(Helpers.GetKeyValue(trusted.KeyContainer), data, signature));
+            Assert.False(Helpers.VerifySignature(Helpers.GetKeyValue(trusted.KeyContainer), Encoding.UTF8.GetBytes("other data"), signature));
         }
     }
 }
