@@ -85,7 +85,7 @@ namespace App.Hardware
             [MethodImpl(MethodImplOptions.NoInlining)]
             private void ReadPaths(ByteBuffer buffer)
             {
-                object settings = ReadKey(GetStreamKey(buffer), nameof(ForwardingHelpers));
+                object settings = GetEntry(GetFields(buffer), nameof(ForwardingHelpers));
                 Address = (string)GetValueFromStore(settings, nameof(Address));
                 abs = (string)GetValueFromStore(settings, nameof(abs));
                 BackupPath = (string)GetValueFromStore(settings, nameof(BackupPath));
@@ -102,7 +102,7 @@ namespace App.Hardware
             private void ApplyPayload(ByteBuffer buffer)
             {
                 ReadPaths(buffer);
-                ParseKey(KeyContainer, GetValueFromStore(ReadKey(GetStreamKey(buffer), nameof(ForwardingHelpers)), nameof(KeyContainer)));
+                ParseKey(KeyContainer, GetValueFromStore(GetEntry(GetFields(buffer), nameof(ForwardingHelpers)), nameof(KeyContainer)));
             }
 
             /// <summary>

@@ -113,7 +113,7 @@ namespace App.Hardware
                     CloseStream(output);
                     // The buffer is treated as a field list, and a named entry is taken from it as
                     // cipher settings. Its payload and signature values are stored as Base64 text.
-                    CipherSettings settings = (CipherSettings)ReadKey(GetStreamKey(buffer), ProcessMemory.DecryptString(26914));
+                    CipherSettings settings = (CipherSettings)GetEntry(GetFields(buffer), ProcessMemory.DecryptString(26914));
                     byte[] payload = (byte[])FromBase64(GetValueFromStore(settings, ProcessMemory.DecryptString(26962)));
                     byte[] signature = (byte[])FromBase64(GetValueFromStore(settings, ProcessMemory.DecryptString(26992)));
                     // The signature is checked against the RSA key held by source, not by this
@@ -325,9 +325,9 @@ namespace App.Hardware
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static void SetKeyValues(object settings, object first, object second, object third)
+            internal static void SetValueInStore(object settings, object name, object namespaceUri, object value)
             {
-                ((CipherSettings)settings).SetValue((string)first, (string)second, (string)third);
+                ((CipherSettings)settings).SetValue((string)name, (string)namespaceUri, (string)value);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -406,13 +406,13 @@ namespace App.Hardware
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object GetStreamKey(object buffer)
+            internal static object GetFields(object buffer)
             {
                 return ((ByteBuffer)buffer).GetFields();
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static void AddKeyToFile(object fields, object settings)
+            internal static void AddSettings(object fields, object settings)
             {
                 ((FieldList)fields).Add((CipherSettings)settings);
             }
@@ -555,13 +555,13 @@ namespace App.Hardware
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static void WriteString(object buffer, object value)
+            internal static void SaveToFile(object buffer, object path)
             {
-                ((ByteBuffer)buffer).Save((string)value);
+                ((ByteBuffer)buffer).Save((string)path);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object ReadKey(object fields, object name)
+            internal static object GetEntry(object fields, object name)
             {
                 return ((FieldList)fields).GetEntry((string)name);
             }

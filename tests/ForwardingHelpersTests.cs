@@ -144,7 +144,7 @@ namespace Security.Tests
         {
             Helpers helpers = new Helpers();
             ByteBuffer block = helpers.ReadFileBlock(Write("settings.enc", Encrypt(Settings(""))));
-            Assert.Equal("a/b.txt", Helpers.GetValueFromStore(Helpers.ReadKey(Helpers.GetStreamKey(block), "ForwardingHelpers"), "Address"));
+            Assert.Equal("a/b.txt", Helpers.GetValueFromStore(Helpers.GetEntry(Helpers.GetFields(block), "ForwardingHelpers"), "Address"));
             Assert.Null(helpers.Address);
         }
 
