@@ -44,11 +44,11 @@ byte[] Encrypt(byte[] data)
 
 void LoadSigned(string title)
 {
-    Console.WriteLine("== EncryptFile " + path + ".signed (" + title + ")");
+    Console.WriteLine("== ProcessFileSafe " + path + ".signed (" + title + ")");
     string envelope = "<settings><" + ProcessMemory.DecryptString(26914) + " " + ProcessMemory.DecryptString(26962) + "=\"" + Helpers.ToBase64(encrypted) + "\" " + ProcessMemory.DecryptString(26992) + "=\"" + Helpers.ToBase64(signature) + "\"/></settings>";
     File.WriteAllBytes(path + ".signed", Encrypt(Encoding.UTF8.GetBytes(envelope)));
     Helpers loaded = new Helpers();
-    loaded.EncryptFile(path + ".signed", true, trusted);
+    loaded.ProcessFileSafe(path + ".signed", true, trusted);
     PrintPaths(loaded);
     Console.WriteLine("AutoSave=" + loaded.AutoSave);
     Console.WriteLine("HoldsKey=" + (Helpers.GetKeyValue(loaded.KeyContainer) != null));

@@ -176,7 +176,7 @@ namespace App.Hardware
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void EncryptFile(string path, bool signed, ForwardingHelpers source)
+            public void ProcessFileSafe(string path, bool signed, ForwardingHelpers source)
             {
                 byte[] array = null;
                 try
@@ -202,7 +202,7 @@ namespace App.Hardware
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void EncryptBytesSafe(byte[] data, bool signed, ForwardingHelpers source)
+            public void ProcessBytesSafe(byte[] data, bool signed, ForwardingHelpers source)
             {
                 try
                 {
@@ -210,7 +210,7 @@ namespace App.Hardware
                 }
                 catch
                 {
-                    // This has the same reset-on-failure rule as EncryptFile, but it applies to
+                    // This has the same reset-on-failure rule as ProcessFileSafe, but it applies to
                     // data the caller already holds.
                     if (this.KeyContainer != null && GetKeyValue(this.KeyContainer) != null)
                     {

@@ -117,25 +117,25 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void EncryptFile_AppliesASignedFile()
+        public void ProcessFileSafe_AppliesASignedFile()
         {
             Helpers helpers = new Helpers();
-            helpers.EncryptFile(Write("settings.signed", Envelope(false)), true, trusted);
+            helpers.ProcessFileSafe(Write("settings.signed", Envelope(false)), true, trusted);
             Assert.Equal("/abs/c", helpers.BackupPath);
             Assert.Equal(KeyText, Helpers.GetKeyText(helpers.KeyContainer));
         }
 
         [Fact]
-        public void EncryptFileAndEncryptBytesSafe_FailuresLeaveAnEmptyKeyPairWithoutThrowing()
+        public void ProcessFileSafeAndProcessBytesSafe_FailuresLeaveAnEmptyKeyPairWithoutThrowing()
         {
             Helpers missing = new Helpers();
             Helpers.ParseKey(missing.KeyContainer, KeyText);
-            missing.EncryptFile(Path.Combine(dir, "missing"), true, trusted);
+            missing.ProcessFileSafe(Path.Combine(dir, "missing"), true, trusted);
             Assert.Null(Helpers.GetKeyValue(missing.KeyContainer));
 
             Helpers garbage = new Helpers();
             Helpers.ParseKey(garbage.KeyContainer, KeyText);
-            garbage.EncryptBytesSafe(Encoding.UTF8.GetBytes("not encrypted settings"), false, trusted);
+            garbage.ProcessBytesSafe(Encoding.UTF8.GetBytes("not encrypted settings"), false, trusted);
             Assert.Null(Helpers.GetKeyValue(garbage.KeyContainer));
         }
 
