@@ -49,27 +49,27 @@ namespace App.Hardware
                 // null field throws here instead of being skipped.
                 if (GetLength(Address) > 0)
                 {
-                    Address = ResolveRelative(path, (string)Address);
+                    Address = ResolveRelative(path, Address);
                 }
                 if (GetLength(abs) > 0)
                 {
-                    abs = ResolveRelative(path, (string)abs);
+                    abs = ResolveRelative(path, abs);
                 }
                 if (GetLength(BackupPath) > 0)
                 {
-                    BackupPath = ResolveRelative(path, (string)BackupPath);
+                    BackupPath = ResolveRelative(path, BackupPath);
                 }
                 if (GetLength(BasePath) > 0)
                 {
-                    BasePath = ResolveRelative(path, (string)BasePath);
+                    BasePath = ResolveRelative(path, BasePath);
                 }
                 if (GetLength(act) > 0)
                 {
-                    act = ResolveRelative(path, (string)act);
+                    act = ResolveRelative(path, act);
                 }
                 if (GetLength(Context) > 0)
                 {
-                    Context = ResolveRelative(path, (string)Context);
+                    Context = ResolveRelative(path, Context);
                 }
             }
 
@@ -245,27 +245,27 @@ namespace App.Hardware
                 ReadPaths(new ByteBuffer(path));
                 if (GetLength(Address) > 0)
                 {
-                    Address = ResolveRelative(path, (string)Address);
+                    Address = ResolveRelative(path, Address);
                 }
                 if (GetLength(abs) > 0)
                 {
-                    abs = ResolveRelative(path, (string)abs);
+                    abs = ResolveRelative(path, abs);
                 }
                 if (GetLength(BackupPath) > 0)
                 {
-                    BackupPath = ResolveRelative(path, (string)BackupPath);
+                    BackupPath = ResolveRelative(path, BackupPath);
                 }
                 if (GetLength(BasePath) > 0)
                 {
-                    BasePath = ResolveRelative(path, (string)BasePath);
+                    BasePath = ResolveRelative(path, BasePath);
                 }
                 if (GetLength(act) > 0)
                 {
-                    act = ResolveRelative(path, (string)act);
+                    act = ResolveRelative(path, act);
                 }
                 if (GetLength(Context) > 0)
                 {
-                    Context = ResolveRelative(path, (string)Context);
+                    Context = ResolveRelative(path, Context);
                 }
             }
 
