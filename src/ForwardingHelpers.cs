@@ -22,9 +22,8 @@ namespace App.Hardware
                 byte[] fileData = new byte[GetStreamLength(fileStream)];
                 ReadStream(fileStream, fileData, 0, fileData.Length);
                 CloseStream(fileStream);
-                byte[] encrypted = fileData;
                 MemoryStream input = new MemoryStream();
-                WriteBytes(input, encrypted, 0, encrypted.Length);
+                WriteBytes(input, fileData, 0, fileData.Length);
                 ConfigBuilder builder = new ConfigBuilder();
                 // The whole file content is passed as one in-memory stream, and the decrypted
                 // bytes come back as an array. The true flag is passed on every decrypt path in
@@ -78,9 +77,8 @@ namespace App.Hardware
             {
                 // This does the same as DecryptFile but starts from bytes in memory. No paths are
                 // resolved, because there is no file location to resolve them against.
-                byte[] encrypted = data;
                 MemoryStream input = new MemoryStream();
-                WriteBytes(input, encrypted, 0, encrypted.Length);
+                WriteBytes(input, data, 0, data.Length);
                 ConfigBuilder builder = new ConfigBuilder();
                 byte[] decrypted = (byte[])DecryptWith(builder, input, true);
                 MemoryStream output = new MemoryStream(decrypted.Length);
@@ -171,22 +169,20 @@ namespace App.Hardware
                 SetStreamPosition(output, 0L);
                 WriteBytes(output, decrypted, 0, decrypted.Length);
                 SetStreamPosition(output, 0L);
-                ByteBuffer result = new ByteBuffer(output);
-                return result;
+                return new ByteBuffer(output);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void ProcessFileSafe(string path, bool signed, ForwardingHelpers source)
             {
-                byte[] array = null;
                 try
                 {
                     FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
                     SetStreamPosition(fileStream, 0L);
-                    array = new byte[GetStreamLength(fileStream)];
-                    ReadStream(fileStream, array, 0, array.Length);
+                    byte[] fileData = new byte[GetStreamLength(fileStream)];
+                    ReadStream(fileStream, fileData, 0, fileData.Length);
                     CloseStream(fileStream);
-                    this.ProcessBytes(array, signed, source);
+                    this.ProcessBytes(fileData, signed, source);
                 }
                 catch
                 {
@@ -229,10 +225,10 @@ namespace App.Hardware
             {
                 FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
                 SetStreamPosition(fileStream, 0L);
-                byte[] array = new byte[GetStreamLength(fileStream)];
-                ReadStream(fileStream, array, 0, array.Length);
+                byte[] fileData = new byte[GetStreamLength(fileStream)];
+                ReadStream(fileStream, fileData, 0, fileData.Length);
                 CloseStream(fileStream);
-                return this.ParseBlock(array);
+                return this.ParseBlock(fileData);
             }
 
             /// <summary>
@@ -348,8 +344,7 @@ namespace App.Hardware
             internal static object ConcatStrings(object first, object second)
             {
                 // A null argument is treated as an empty string by string.Concat.
-                object obj = string.Concat((string)first, (string)second);
-                return obj;
+                return string.Concat((string)first, (string)second);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -393,8 +388,7 @@ namespace App.Hardware
             internal static object JoinStrings(object values)
             {
                 // Null elements in the array are treated as empty strings.
-                object obj = string.Concat((string[])values);
-                return obj;
+                return string.Concat((string[])values);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -420,8 +414,7 @@ namespace App.Hardware
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static object ConcatThree(object first, object second, object third)
             {
-                object obj = string.Concat((string)first, (string)second, (string)third);
-                return obj;
+                return string.Concat((string)first, (string)second, (string)third);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -544,8 +537,7 @@ namespace App.Hardware
             internal static object ConcatObjects(object first, object second, object third)
             {
                 // Each object is converted with ToString, and nulls become empty.
-                object obj = string.Concat(first, second, third);
-                return obj;
+                return string.Concat(first, second, third);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
